@@ -12,6 +12,7 @@
 #include <vector>
 #include <openssl/evp.h>
 #include <openssl/pem.h>
+#include <openssl/sha.h>
 
 namespace sdk_stub {
 using namespace std;
@@ -76,7 +77,7 @@ public:
 
   string exportPublicKeyHash(const string &vendorKeyFile) {
     string text = exportPublicKey(vendorKeyFile), hex;
-    unsigned char digest[32];
+    unsigned char digest[SHA256_DIGEST_LENGTH];
     EVP_Digest(text.data(), text.size(), digest, nullptr, EVP_sha256(), nullptr);
     for (unsigned char c : digest) hex += {"0123456789abcdef"[c >> 4], "0123456789abcdef"[c & 15]};
     return hex;
